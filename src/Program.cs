@@ -314,6 +314,7 @@ namespace Dalriria
 
                     // Exit is hooked before Run, because Run blocks until the app shuts down.
                     app.Exit += Application_Exit;
+                    app.DispatcherUnhandledException += Application_DispatcherUnhandledException;
                     app.Run();
                 }
                 finally

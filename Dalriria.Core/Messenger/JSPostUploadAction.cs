@@ -1,0 +1,8 @@
+namespace Dalriria.Core.Messenger
+{
+    public enum JSPostUploadAction
+    {
+        CopyLinkToClipboard,
+        CopyShortenedLinkToClipboard
+    }
+}
