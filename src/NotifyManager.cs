@@ -295,13 +295,17 @@ namespace Dalriria
                 if (JSHelperFuncs.ValidateUrl(content))
                 {
                     JSPostUploadAction postUploadAction = (JSPostUploadAction)UserData.GetSettingsForKey("UploadAction");
-                    if (postUploadAction == JSPostUploadAction.CopyLinkToClipboard)
+                    // Holding Alt swaps the two link actions here too, as for dropped files.
+                    if (Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt))
                     {
-                        postUploadAction = JSPostUploadAction.CopyLinkToClipboard;
-                    }
-                    else if (postUploadAction == JSPostUploadAction.CopyShortenedLinkToClipboard)
-                    {
-                        postUploadAction = JSPostUploadAction.CopyShortenedLinkToClipboard;
+                        if (postUploadAction == JSPostUploadAction.CopyLinkToClipboard)
+                        {
+                            postUploadAction = JSPostUploadAction.CopyShortenedLinkToClipboard;
+                        }
+                        else if (postUploadAction == JSPostUploadAction.CopyShortenedLinkToClipboard)
+                        {
+                            postUploadAction = JSPostUploadAction.CopyLinkToClipboard;
+                        }
                     }
                     var urlMessage = new JSMessage(JSMessageNames.FilesReceivedForUpload, new System.Collections.Generic.Dictionary<string, object>()
                     {
@@ -329,6 +333,7 @@ namespace Dalriria
                 // The dropped bitmap is saved as PNG under a generated screenshot name before the
                 // upload message is sent, because the message carries only the path.
                 bmap.Save(filePath, ImageFormat.Png);
+                bmap.Dispose();
 
                 var bitmapMessage = new JSMessage(JSMessageNames.UploadFileAndDelete, filePath);
                 _messageManager.SendMessage(bitmapMessage);
@@ -428,8 +433,11 @@ namespace Dalriria
             else if (msg.Name == JSMessageNames.UploadComplete)
             {
                 // Every UploadComplete message creates a new timer and replaces the field. An
-                // earlier timer that is still running also fires, and its tick stops and clears
-                // whichever timer is current at that moment.
+                // earlier timer that is still pending is disposed first, so only the newest fires.
+                if (doneIconTimer != null)
+                {
+                    doneIconTimer.Dispose();
+                }
                 doneIconTimer = new Timer();
                 doneIconTimer.Elapsed += timer_Tick;
                 doneIconTimer.Interval = 4000;
@@ -457,7 +465,7 @@ namespace Dalriria
             else if ((_appState & JSApplicationState.DalririaReachable) != 0 && (_appState & JSApplicationState.HasConnectivity) == 0 && (_appState & JSApplicationState.Authenticated) != 0)
             {
                 _notifyIcon.Icon = GetNotifyIcon(iconPathDisabled);
-                _notifyIcon.Text = "Dalriria " + Assembly.GetEntryAssembly().GetName().Version + "\n" + "Cannot reach Dalriria. Please check your Internet connection";
+                _notifyIcon.Text = "Dalriria " + Assembly.GetEntryAssembly().GetName().Version + "\n" + "Cannot reach Dalriria. Check connection";
             }
             else if ((_appState & JSApplicationState.HasConnectivity) != 0 && (_appState & JSApplicationState.Authenticated) == 0)
             {
@@ -491,25 +499,23 @@ namespace Dalriria
                 (Action)(
                     () =>
                     {
-                        if (_dragTooltip == null || DragTooltip.Visibility == Visibility.Visible)
+                        if (_dragTooltip != null && DragTooltip.Visibility == Visibility.Visible)
                         {
                             return;
+                        }
+                        // Clearing doneIconTimer here, on the dispatcher once no drag is in
+                        // progress, is what lets ApplicationState messages drive the icon again.
+                        // Until then they only update _appState, and the timer ticks again.
+                        if (doneIconTimer != null)
+                        {
+                            doneIconTimer.Dispose();
+                            doneIconTimer = null;
                         }
                         setIconForAppState();
                         _notifyIcon.InitDrop();
                     }
                     )
             );
-
-            // This block runs on the timer thread, not the dispatcher. Clearing doneIconTimer here
-            // is what lets ApplicationState messages drive the icon again. Until then they only
-            // update _appState.
-            if (doneIconTimer != null)
-            {
-                doneIconTimer.Stop();
-                doneIconTimer = null;
-                setIconForAppState();
-            }
         }
 
         #endregion

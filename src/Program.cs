@@ -45,9 +45,11 @@ namespace Dalriria
             // Every process uses the same name, so this mutex is the single-instance lock.
             string mutexLocker = @"Dalriria.WindowsApp.Mutex.Lock";
 
+            // Relative paths among the arguments name files in the caller's folder.
+            string callerDirectory = Directory.GetCurrentDirectory();
+
             // Makes the executable's folder the working directory. The relative names in
-            // CheckAppAllFilesExists and the relative paths in UploadFromCL are resolved against
-            // this folder, not the caller's.
+            // CheckAppAllFilesExists are resolved against this folder.
             System.IO.Directory.SetCurrentDirectory(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath));
 
             // This runs before the mutex, so a broken install stops every instance, including one
@@ -93,10 +95,10 @@ namespace Dalriria
                             hasHandle = false;
 
                             // A second instance forwards its arguments to the running one and
-                            // exits without showing any UI.
+                            // exits without showing any UI. A leading "/minimized" is no file.
                             if (args.Length > 0)
                             {
-                                UploadFromCL(args);
+                                UploadFromCL(args.Skip(args[0].Trim() == "/minimized" ? 1 : 0).ToArray(), callerDirectory);
                             }
 
                             // The finally block still runs, but hasHandle is false, so nothing is
@@ -304,7 +306,7 @@ namespace Dalriria
                         if (args.Length > 0)
                         {
                             // file paths received from shell extension
-                            msgManager.SendMessage(new JSMessage(JSMessageNames.FilesReceivedFromExtension, args));
+                            msgManager.SendMessage(new JSMessage(JSMessageNames.FilesReceivedFromExtension, args.Select(file => Path.Combine(callerDirectory, file)).ToArray()));
                         }
                     }
 
@@ -360,13 +362,11 @@ namespace Dalriria
 
         /// <summary>
         /// Makes each argument absolute and sends them all as one "::"-joined string over the named
-        /// pipe. For example, with current directory C:\App, ["a.png", @"C:\b.txt"] becomes
-        /// "C:\App\a.png::C:\b.txt".
+        /// pipe. For example, with the caller's folder C:\Users\Ann, ["a.png", @"C:\b.txt"] becomes
+        /// "C:\Users\Ann\a.png::C:\b.txt".
         /// </summary>
-        private static void UploadFromCL(string[] args)
+        private static void UploadFromCL(string[] args, string currentDirectory)
         {
-            string currentDirectory = Directory.GetCurrentDirectory();
-
             string[] paths = new string[args.Length];
             for (int i = 0; i < args.Length; i++)
             {

@@ -36,9 +36,6 @@ namespace Zhwang.SuperNotifyIcon
             }
         }
 
-        /// <summary>
-        /// NotifyIcon takes at most 63 characters, so a longer text is cut there.
-        /// </summary>
         public string Text
         {
             get
@@ -47,7 +44,7 @@ namespace Zhwang.SuperNotifyIcon
             }
             set
             {
-                _notifyIcon.Text = value.Length > 63 ? value.Substring(0, 63) : value;
+                _notifyIcon.Text = value;
             }
         }
 
