@@ -54,9 +54,7 @@ namespace Dalriria
 
             // This runs before the mutex, so a broken install stops every instance, including one
             // that would only forward files.
-            bool ApplicationOK = CheckAppAllFilesExists();
-
-            if (!ApplicationOK)
+            if (!CheckAppAllFilesExists())
             {
                 System.Windows.MessageBox.Show("Dalriria cannot run, please visit Dalriria.com/apps to download the installer again", "Dalriria", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -71,7 +69,7 @@ namespace Dalriria
 
                 NotifyManager notifyManager = null;
                 MessageManager msgManager = null;
-                ShortcutManager sManager = null;
+                ShortcutManager shortcutManager = null;
                 JSController controller = null;
                 Dalriria.UI.JSUIManager uiManager = null;
                 UploadManager uploadManager = null;
@@ -117,18 +115,18 @@ namespace Dalriria
 
                     msgManager = MessageManager.Shared;
 
-                    sManager = new ShortcutManager();
-                    sManager.ListenTo = new string[] { JSMessageNames.RegisterShortcut,
-                                                       JSMessageNames.PrintScreenShortcut,
-                                                       JSMessageNames.UnregisterShortcut,
-                                                       JSMessageNames.ApplicationState};
+                    shortcutManager = new ShortcutManager();
+                    shortcutManager.ListenTo = new string[] { JSMessageNames.RegisterShortcut,
+                                                              JSMessageNames.PrintScreenShortcut,
+                                                              JSMessageNames.UnregisterShortcut,
+                                                              JSMessageNames.ApplicationState};
 
-                    sManager.SynchronousListenTo = new string[] { JSSynchronousMessageNames.CanRegisterShortcut };
+                    shortcutManager.SynchronousListenTo = new string[] { JSSynchronousMessageNames.CanRegisterShortcut };
 
-                    msgManager.AddMessageListener(sManager);
+                    msgManager.AddMessageListener(shortcutManager);
                     // ShortcutManager is the only listener registered for synchronous messages,
                     // which answer CanRegisterShortcut.
-                    msgManager.AddSynchronusMessageListener(sManager);
+                    msgManager.AddSynchronusMessageListener(shortcutManager);
 
                     controller = new JSController();
                     uploadManager = new UploadManager();
@@ -260,7 +258,7 @@ namespace Dalriria
                     // NotifyManager runs on its own thread with its own dispatcher loop.
                     // notifyManager is assigned there, so the main thread may still see null while
                     // this thread starts up.
-                    Thread nThread = new Thread(new ThreadStart(() =>
+                    Thread notifyThread = new Thread(new ThreadStart(() =>
                     {
                         notifyManager = new NotifyManager();
                         notifyManager.ListenTo = new string[] { JSMessageNames.ApplicationState, JSMessageNames.UploadComplete, JSMessageNames.UploadProgress };
@@ -276,8 +274,8 @@ namespace Dalriria
                     }));
 
                     // WPF objects need an STA thread, and the apartment must be set before Start.
-                    nThread.SetApartmentState(ApartmentState.STA);
-                    nThread.Start();
+                    notifyThread.SetApartmentState(ApartmentState.STA);
+                    notifyThread.Start();
 
                     applicationChecker = new ApplicationChecker();
 
@@ -328,8 +326,8 @@ namespace Dalriria
                         mutex.ReleaseMutex();
                         hasHandle = false;
 
-                        if (sManager != null)
-                            sManager.Dispose();
+                        if (shortcutManager != null)
+                            shortcutManager.Dispose();
 
                         if (uploadManager != null)
                             uploadManager.Dispose();
@@ -403,9 +401,9 @@ namespace Dalriria
         {
             var upgradeRequired = Settings.Default.UpdateSettings;
 
-            var isUpgrade = Settings.Default.GetPreviousVersion("FirstRun");
+            var previousFirstRun = Settings.Default.GetPreviousVersion("FirstRun");
 
-            if (!(upgradeRequired && (isUpgrade != null)))
+            if (!(upgradeRequired && (previousFirstRun != null)))
             {
                 return;
             }
