@@ -1,7 +1,6 @@
 using HockeyApp;
 using Dalriria.Core.Helpers;
 using System;
-using System.Runtime.CompilerServices;
 using System.Windows;
 
 namespace Dalriria

@@ -101,9 +101,9 @@ namespace Dalriria
                 // "Dalriria.Resources.Icons.small.upload.ico". If the resource is missing, the
                 // stream is null and the Icon constructor throws. That exception is swallowed
                 // here, so callers receive a null icon.
-                using (var myStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(iconPathFolder + iconResourcePath))
+                using (var iconStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(iconPathFolder + iconResourcePath))
                 {
-                    iconResult = new Icon(myStream, 32, 32);
+                    iconResult = new Icon(iconStream, 32, 32);
                 }
             }
             catch (Exception)
@@ -139,16 +139,16 @@ namespace Dalriria
 
         private static void ShowNotifyIcon()
         {
-            var s = new Process();
-            s.StartInfo.RedirectStandardOutput = true;
-            s.StartInfo.UseShellExecute = false;
-            s.StartInfo.CreateNoWindow = true;
-            s.StartInfo.FileName = "JSNotificationManager.exe";
+            var process = new Process();
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.FileName = "JSNotificationManager.exe";
             // The helper executable is started from the application's own folder and receives this
             // AppDomain's friendly name as its argument. Start throws if the executable is absent.
-            s.StartInfo.Arguments = AppDomain.CurrentDomain.FriendlyName;
-            s.StartInfo.WorkingDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            s.Start();
+            process.StartInfo.Arguments = AppDomain.CurrentDomain.FriendlyName;
+            process.StartInfo.WorkingDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            process.Start();
         }
 
         private void NotifyIcon_MouseUp(object sender, MouseEventArgs e)
@@ -249,18 +249,18 @@ namespace Dalriria
                 var filenames = (string[])e.Data.GetData(DataFormats.FileDrop, false);
 
                 //Determine the Upload Action on drop, and make appropriate message
-                bool testShortenedLink = false;
+                bool swapLinkActions = false;
                 // Holding Alt at drop time swaps between the plain-link and shortened-link
                 // clipboard actions. Any other configured action is passed through unchanged.
                 if (Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt))
                 {
                     //Check for modifier keys
-                    testShortenedLink = true;
+                    swapLinkActions = true;
                 }
                 // The stored setting is cast directly to JSPostUploadAction, so the saved value
                 // must be convertible to the enum.
                 JSPostUploadAction postUploadAction = (JSPostUploadAction)UserData.GetSettingsForKey("UploadAction");
-                if (testShortenedLink)
+                if (swapLinkActions)
                 {
                     if (postUploadAction == JSPostUploadAction.CopyLinkToClipboard)
                     {
